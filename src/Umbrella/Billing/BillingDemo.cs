@@ -28,7 +28,7 @@ namespace Umbrella.Billing
                     { BillingStore.EDITOR, "custom.key.for.this.adaptor.as.example" }
                 }
                 )},
-                {"remove_button_2", new BillingProduct("com.umbrella.billingtest.remove_button_2", "Remove Button 1", false, (product) => 
+                {"remove_button_2", new BillingProduct("com.umbrella.billingtest.remove_button_2", "Remove Button 2", false, (product) => 
                         Debug.Log("Purchased Remove Button 2")
                 )},
                 {"1coin", new BillingProduct("com.umbrella.billingtest.1coin", "1 Coin", true, (product) => {
