@@ -21,7 +21,11 @@ namespace MiniJSON
             switch (e.ValueKind)
             {
                 case JsonValueKind.Object:
-                    return e.EnumerateObject().ToDictionary(p => p.Name, p => Convert(p.Value));
+                    // A repeated key keeps its last value instead of throwing.
+                    var table = new Dictionary<string, object>();
+                    foreach (var p in e.EnumerateObject())
+                        table[p.Name] = Convert(p.Value);
+                    return table;
                 case JsonValueKind.Array:
                     return e.EnumerateArray().Select(Convert).ToList();
                 case JsonValueKind.String:
