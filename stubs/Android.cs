@@ -42,6 +42,13 @@ namespace UnityEngine
             return (T)type.GetMethod(methodName, Members).Invoke(target, Members, null, args, null);
         }
 
+        /// <summary>A static field, handed back as a Java object.</summary>
+        public T GetStatic<T>(string fieldName)
+        {
+            object value = type.GetField(fieldName, Members).GetValue(null);
+            return (T)(object)new AndroidJavaObject { type = value.GetType(), target = value };
+        }
+
         public void Set<T>(string fieldName, T value)
         {
             type.GetField(fieldName, Members).SetValue(target, value);
@@ -151,17 +158,20 @@ namespace com.umbrella.plugin.storebridge
         }
     }
 
-    public class UmbrellaActivity { }
+    public class UmbrellaActivity
+    {
+        public bool moveTaskToBack(bool nonRoot)
+        {
+            Console.WriteLine("UmbrellaActivity.moveTaskToBack " + nonRoot);
+            return true;
+        }
+    }
 }
 
 namespace com.unity3d.player
 {
     public class UnityPlayer
     {
-        public static bool moveTaskToBack(bool nonRoot)
-        {
-            System.Console.WriteLine("UnityPlayer.moveTaskToBack " + nonRoot);
-            return true;
-        }
+        public static object currentActivity = new com.umbrella.plugin.storebridge.UmbrellaActivity();
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 public class JSONToolsTests
 {
     const string Document = "{ \"level\":1, \"gameObjects\":{ \"coins\":{ \"x\":3, \"y\":-2, \"id\":12 }, \"player\":{ \"x\":0, \"y\":0 } }," +
-        " \"versions\":[ \"first\", \"second\" ], \"items\":[ { \"name\":\"sword\", \"price\":2.5 }, [ 7, 8 ] ] }";
+        " \"versions\":[ \"first\", \"second\" ], \"items\":[ { \"name\":\"sword\", \"price\":2.5 }, [ 7, 8 ] ], \"none\":null }";
 
     static Dictionary<string, object> Parse(string json)
     {
@@ -40,6 +40,7 @@ public class JSONToolsTests
         Assert.Equal(7, JSONTools.Get(data, "missing", 7));
         Assert.Equal(-1, JSONTools.Get(data, "versions/2", -1));
         Assert.Equal(-1, JSONTools.Get(data, "versions/first", -1));
+        Assert.Equal(4, JSONTools.Get(data, "none", 4));
 
         Assert.Equal(3L, JSONTools.Get(data, "gameObjects/coins/x"));
         Assert.Equal("second", JSONTools.Get(data, "versions/1"));
@@ -70,6 +71,7 @@ public class JSONToolsTests
 
         Assert.Equal(new List<double> { 1, 2.5 }, JSONTools.CastList<double>(new List<object> { 1L, 2.5 }));
         Assert.Null(JSONTools.CastList<int>(null));
+        Assert.Equal(new List<string> { "a", null }, JSONTools.CastList<string>(new List<object> { "a", null }));
         Assert.Equal(new Dictionary<string, string> { { "a", "1" } }, JSONTools.CastDict<string>(new Dictionary<string, object> { { "a", 1L } }));
     }
 

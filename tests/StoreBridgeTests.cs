@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using com.umbrella.plugin.storebridge;
 using Umbrella;
 using UnityEngine;
@@ -33,6 +34,13 @@ public class StoreBridgeTests
         StoreBridge.doPay("order2", "product1", 1.5, "name", "description", (result, msg) => answer = result);
         Host.Frame();
         Assert.Equal(1, answer);
+
+        var answers = new List<string>();
+        var wrapper = new StoreBridgePrivate.CallbackWrapper((result, msg) => answers.Add(result + " " + msg));
+        wrapper.Invoke("Activate", new object[] { 1, "first" });
+        wrapper.Invoke("Activate", new object[] { 0, "second" });
+        Host.Frame();
+        Assert.Equal(new[] { "1 first", "0 second" }, answers);
     }
 
     [Fact]
@@ -63,7 +71,7 @@ public class StoreBridgeTests
         Host.QuitRequested = false;
         StoreBridge.instance.Android_MoveTaskToBackOnExit = true;
         string printed = Scene.Printed(() => { StoreBridge.onUserClickedExit(); Host.Frame(); });
-        Assert.Contains("UnityPlayer.moveTaskToBack True", printed);
+        Assert.Contains("UmbrellaActivity.moveTaskToBack True", printed);
         Assert.False(Host.QuitRequested);
 
         int answer = -9;

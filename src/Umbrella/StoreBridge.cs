@@ -185,7 +185,7 @@ namespace Umbrella
                 // runs.
                 if (instance.Android_MoveTaskToBackOnExit)
                 {
-                    UnityPlayer.Call<bool>("moveTaskToBack", true);
+                    UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity").Call<bool>("moveTaskToBack", true);
                 }   
                 else
                 {
@@ -368,10 +368,11 @@ namespace Umbrella
                 return;
             }
 
-            // InitializingSDK is set only around InitializeJava; an exception there leaves it true
-            // and later calls take the "already initializing" branch.
+            // InitializingSDK is set only around InitializeJava; an exception there clears it and
+            // jo, so a later call builds the Java objects again.
             InitializingSDK = true;
-            InitializeJava();
+            try { InitializeJava(); }
+            catch { InitializingSDK = false; jo = null; throw; }
 
             InitializingSDK = false;
             InitializedSDK = true;
@@ -505,8 +506,8 @@ namespace Umbrella
             }
 
             /// <summary>
-            /// Non-immediate results are kept on the wrapper and queued for Update; immediate ones
-            /// run on the calling thread.
+            /// Non-immediate results are queued for Update on a wrapper of their own, so each one
+            /// runs; immediate ones run on the calling thread.
             /// </summary>
             void Activate(int result, string message)
             {
@@ -517,7 +518,7 @@ namespace Umbrella
                     Execute();
                 else
                     lock(_lock)
-                        callback_queue.Enqueue(this);
+                        callback_queue.Enqueue(new CallbackWrapper(function) { result = result, message = message });
             }
 
             public void Execute()

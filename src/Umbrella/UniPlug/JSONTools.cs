@@ -21,7 +21,8 @@ namespace Umbrella.UniPlug
         /// <returns></returns>
         public static T Cast<T>(object o)
         {
-            // Throws NullReferenceException when o is null, since GetType is called first.
+            if (o == null)
+                return default(T);
             if (o.GetType() == typeof(T))
             {
                 return (T)o;
@@ -78,12 +79,10 @@ namespace Umbrella.UniPlug
                         if (i == keys.Length - 1)
                         {
                             var t = svdict[keys[i]];
-                            return Cast<T>(t);
+                            return t == null ? def : Cast<T>(t);
                         }
                         else
                         {
-                            // A middle segment that names a scalar leaves svdict unchanged, so the
-                            // next segment is looked up in the same dictionary again.
                             if (svdict[keys[i]] is Dictionary<string, object>)
                             {
                                 svdict = (Dictionary<string, object>)(svdict[keys[i]]);
@@ -94,6 +93,7 @@ namespace Umbrella.UniPlug
                                 svlist = (List<object>)(svdict[keys[i]]);
                                 svdict = null;
                             }
+                            else { return def; }
                         }
                     }
                     else
@@ -114,7 +114,7 @@ namespace Umbrella.UniPlug
                             if (i == keys.Length - 1)
                             {
                                 var t = svlist[index];
-                                return Cast<T>(t);
+                                return t == null ? def : Cast<T>(t);
                             }
                             else
                             {
@@ -128,6 +128,7 @@ namespace Umbrella.UniPlug
                                     svlist = (List<object>)(svlist[index]);
                                     svdict = null;
                                 }
+                                else { return def; }
                             }
                         }
                         else { return def; }
@@ -175,6 +176,7 @@ namespace Umbrella.UniPlug
                                 svlist = (List<object>)(svdict[keys[i]]);
                                 svdict = null;
                             }
+                            else { return null; }
                         }
                     }
                     else { return null; }
@@ -202,6 +204,7 @@ namespace Umbrella.UniPlug
                                     svlist = (List<object>)(svlist[index]);
                                     svdict = null;
                                 }
+                                else { return null; }
                             }
                         }
                         else { return null; }
@@ -266,6 +269,7 @@ namespace Umbrella.UniPlug
                                 svlist = (List<object>)(svdict[keys[i]]);
                                 svdict = null;
                             }
+                            else { return 0; }
                         }
                     }
                     else
@@ -303,6 +307,7 @@ namespace Umbrella.UniPlug
                                     svlist = (List<object>)(svlist[index]);
                                     svdict = null;
                                 }
+                                else { return 0; }
                             }
                         }
                         else { return 0; }
@@ -395,7 +400,7 @@ namespace Umbrella.UniPlug
         }
 
         /// <summary>
-        /// A null source gives null, not an empty list; a null element makes Cast throw.
+        /// A null source gives null, not an empty list; a null element gives default(T).
         /// </summary>
         public static List<T> CastList<T>(List<object> source)
         {
