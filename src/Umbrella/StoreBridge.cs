@@ -371,8 +371,16 @@ namespace Umbrella
             // InitializingSDK is set only around InitializeJava; an exception there clears it and
             // jo, so a later call builds the Java objects again.
             InitializingSDK = true;
-            try { InitializeJava(); }
-            catch { InitializingSDK = false; jo = null; throw; }
+            try
+            {
+                InitializeJava();
+            }
+            catch
+            {
+                InitializingSDK = false;
+                jo = null;
+                throw;
+            }
 
             InitializingSDK = false;
             InitializedSDK = true;
